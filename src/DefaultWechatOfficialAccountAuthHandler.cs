@@ -92,11 +92,11 @@ public class DefaultWechatOfficialAccountAuthHandler : IWechatOfficialAccountAut
             {
                 if (isWx)
                 {
-                    var deflaultQueryString = MkApp.HttpContext?.Request.QueryString.ToString();
+                    var defaultQueryString = MkApp.HttpContext?.Request.QueryString.ToString();
                     var defaultWxAuthCallbackUrl = curAccessPath
-                                        + (string.IsNullOrEmpty(deflaultQueryString)
+                                        + (string.IsNullOrEmpty(defaultQueryString)
                                             ? "?" + markArgName
-                                            : deflaultQueryString + "&" + markArgName);
+                                            : defaultQueryString + "&" + markArgName);
 
 
                     var timeStamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
