@@ -24,18 +24,16 @@ public class WechatOfficialAccountAuthEndpointFilter : IEndpointFilter
         {
             case UnauthorizedObjectResult unauthorizedObjectResult:
 
-                var thisType = typeof(DefaultWechatOfficialAccountAuthHandler);
+                var thisAssembly = typeof(DefaultWechatOfficialAccountAuthHandler).Assembly;
+                var tipPageResourceName = thisAssembly.GetName().Name + ".Assets.WeChatAuthTip.html";
 
-                var thisAssembly = thisType.Assembly;
-                var customIndex = thisAssembly.GetName().Name + ".Assets.WeChatAuthTip.html";
-
-                await using (var stream = thisAssembly.GetManifestResourceStream(customIndex))
+                await using (var stream = thisAssembly.GetManifestResourceStream(tipPageResourceName))
                 {
                     if (stream != null)
                     {
                         StreamReader reader = new StreamReader(stream);
-                        var htmlBuilder = new StringBuilder(await reader.ReadToEndAsync());
-                        return Results.Content(htmlBuilder.ToString().Replace("{{msg}}", unauthorizedObjectResult.Value.ToString()), "text/html", Encoding.UTF8);
+                        var html = await reader.ReadToEndAsync();
+                        return Results.Content(html.Replace("{{msg}}", unauthorizedObjectResult.Value.ToString()), "text/html", Encoding.UTF8);
                     }
                     else
                     {
